@@ -1,0 +1,129 @@
+using System;
+using System.Globalization;
+using UPFPlugin;
+using UniversalPatchFinder.Database;
+
+namespace UniversalPatchFinder.model
+{
+    public class PatchAttributeInstance : TypedEntity
+    {
+        /********** DATA MODEL **********/
+
+        private LibraryPatch libraryPatch = null;
+        private long? domainValueId = null;
+        private bool? boolValue = null;
+        protected DateTime? dateValue = null;
+
+        public LibraryPatch LibraryPatch
+        {
+            get { return this.libraryPatch; }
+            set { this.libraryPatch = value; NotifyPropertyChanged("LibraryPatch"); }
+        }
+
+        public override string ToString()
+        {
+            return "PAI " + Id + " " + this.Attribute.Name + "=" + Value;
+        }
+
+        public long? DomainValueId
+        {
+            get { return this.domainValueId; }
+            set
+            {
+                this.domainValueId = value;
+                if (domainValueId.HasValue)
+                {
+                    // The id has already been stored when the lookup fails, so the exception
+                    // leaves the instance holding an unknown id.
+                    PatchAttributeDomainValue pav = Attribute.GetPatchAttributeDomainValueById(domainValueId.Value);
+                    if (pav == null)
+                        throw new Exception("PatchAttributeDomainValue " + domainValueId.Value + " not set in attribute !");
+                }
+            }
+        }
+
+        public override void UpdateValue(string value)
+        {
+            switch (this.Attribute.Type)
+            {
+                case AttributeType.STRING:
+                    strValue = value;
+                    break;
+                case AttributeType.INT:
+                    // Integers are parsed with the current culture, unlike floats, which accept a
+                    // comma and use the invariant culture.
+                    intValue = long.Parse(value);
+                    break;
+                case AttributeType.FLOAT:
+                    floatValue = double.Parse(value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                case AttributeType.DATE:
+                    ValueToDate(value);
+                    break;
+                case AttributeType.BOOL:
+                    // bool.Parse accepts only "True" or "False" in any case, which matches what
+                    // BoolValue writes through ToString.
+                    boolValue = bool.Parse(value);
+                    break;
+            }
+        }
+
+        protected void ValueToDate(String value)
+        {
+            // "now" in any case stores the current local time; other text must exactly match
+            // yyyy/MM/dd HH:mm:ss.
+            if (value.ToLower() == "now")
+            {
+                this.DateValue = DateTime.Now;
+            }
+            else
+            {
+                this.DateValue = DateTime.ParseExact(value, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture); 
+            }
+        }
+
+        public new string Value
+        {
+            get { 
+                // A domain value id takes priority, and the shown text is the domain value's, not
+                // the stored text.
+                if (domainValueId.HasValue)
+                {
+                    PatchAttributeDomainValue pav = Attribute.GetPatchAttributeDomainValueById(domainValueId.Value);
+                    if (pav == null)
+                        throw new Exception("PatchAttributeDomainValue " + domainValueId.Value + " not set in attribute !");
+                    else
+                        return pav.Value;
+                }
+                else
+                    return base.Value; 
+            }
+            set
+            {
+                // Attributes with domain values must be set through DomainValueId; free text is
+                // refused.
+                if (this.Attribute.UseDomainValues)
+                    throw new Exception("This setter cannot be used when attribuet use domain values");
+
+                // Setting free text clears any domain value reference so the getter returns the
+                // new text.
+                this.domainValueId = null;
+                base.Value = value;
+            }
+        }
+
+        public bool? BoolValue
+        {
+            get { return boolValue; }
+            set { boolValue = value; this.Value = value.ToString(); }
+        }
+
+        public DateTime? DateValue
+        {
+            get { return dateValue; }
+            // Writes the text field directly, not through Value, so UpdateValue is not run and the
+            // date is not parsed again.
+            set { dateValue = value; this.value = string.Format("{0:yyyy/MM/dd HH:mm:ss}", value); this.NotifyPropertyChanged("Value"); }
+        }
+    }
+}
