@@ -108,7 +108,7 @@ namespace SampleTagger.Parsers
 				info.AddField(PredefinedPatchAttribute.TIME_SIGNATURE, numerator + "/" + denominator);
 			}
 			
-			Log("Jump over Chunk " + chunkId + " " + chunkSize + " bytes to " + nexPos + (chunkSize));
+			Log("Jump over Chunk " + chunkId + " " + chunkSize + " bytes to " + (nexPos + chunkSize));
 			
 			try {
 			// Seeking from the chunk start rather than the current position skips whatever fields

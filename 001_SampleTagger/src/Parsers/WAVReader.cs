@@ -40,7 +40,7 @@ namespace SampleTagger.Parsers
 
 		void Log(string msg)
 		{
-			SampleTagger.Log.Logger.Instance.Log(msg);
+			Logger.Instance.Log(msg);
 		}
 		// Returns true if next chunk is invalid
 		bool ReadChunk()

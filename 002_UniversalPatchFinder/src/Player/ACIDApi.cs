@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using NAudio.Wave;
 using System.IO;
-using UniversalPatchFinder.Log;
+using SampleTagger.Log;
 
 namespace UniversalPatchFinder.Player
 {
@@ -41,12 +41,13 @@ namespace UniversalPatchFinder.Player
                 GeistSlice gs = new GeistSlice();
                 // Ticks are truncated, not rounded, so a beat of 1.9999 lands one tick early.
                 gs.PPQBegin = (int)(beat * GeistApi.TICKPERQUARTER);
+                gs.SampleBegin = (int)slice.Samplepos;
 
                 if (previous != null)
                 {
-                    // Each slice's end is the next slice's start, so the final slice keeps its
+                    // Each slice ends at the next slice's start sample, so the final slice keeps its
                     // default end; slices must be in ascending sample order for this to hold.
-                    previous.SampleEnd = gs.PPQBegin;
+                    previous.SampleEnd = gs.SampleBegin;
                 }
                 previous = gs;
 
@@ -75,7 +76,7 @@ namespace UniversalPatchFinder.Player
                 int i;
 
                 Stream wfile = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                WaveFileReader.ReadWaveHeader(wfile, out f, out l, out i, chunks);
+                chunks.AddRange(new WaveFileReader(wfile).ExtraChunks);
                 wfile.Close();
 
                 foreach (RiffChunk c in chunks)
@@ -113,7 +114,10 @@ namespace UniversalPatchFinder.Player
             List<RiffChunk> chunks = new List<RiffChunk>();
 
             Stream wfile = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            WaveFileReader.ReadWaveHeader(wfile, out format, out l, out i, chunks);
+            WaveFileReader reader = new WaveFileReader(wfile);
+            format = reader.WaveFormat;
+            i = (int)reader.Length;
+            chunks.AddRange(reader.ExtraChunks);
 
             // i is the data chunk length in bytes, so dividing by bytes per sample and channel
             // count gives frames; e.g. 705600 bytes of 16-bit stereo is 176400 frames. Integer

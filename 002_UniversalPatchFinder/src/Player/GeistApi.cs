@@ -1,5 +1,5 @@
 using System;
-using UniversalPatchFinder.Log;
+using SampleTagger.Log;
 using System.Collections.Generic;
 using System.IO;
 

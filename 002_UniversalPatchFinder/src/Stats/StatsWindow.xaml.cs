@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
-using UniversalPatchFinder.About;
 using UniversalPatchFinder.Database;
-using UniversalPatchFinder.Log;
+using SampleTagger.Log;
 using UniversalPatchFinder.model;
-using UniversalPatchFinder.playlists;
 using UniversalPatchFinder.Utils;
 using UniversalPatchFinder.Wait;
 

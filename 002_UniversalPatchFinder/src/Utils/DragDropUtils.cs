@@ -1,5 +1,5 @@
 using System.Windows;
-using UniversalPatchFinder.Log;
+using SampleTagger.Log;
 using System.Windows.Threading;
 
 

@@ -50,5 +50,18 @@ namespace UniversalPatchFinder.Utils
             // Appends when every existing element sorts before or equal to the item.
             base.Add(item);
         }
+
+        /// <summary>
+        /// The tag that holds the given domain value, or null.
+        /// </summary>
+        public PatchAttributeInstance GetPatchAttributeInstance(PatchAttributeDomainValue domainValue)
+        {
+            foreach (PatchAttributeInstance instance in this)
+            {
+                if (instance.DomainValueId == domainValue.Id)
+                    return instance;
+            }
+            return null;
+        }
     }
 }
