@@ -45,7 +45,7 @@ namespace UniversalPatchFinder.Player
 
                 if (previous != null)
                 {
-                    // Each slice ends at the next slice's start sample, so the final slice keeps its
+                    // Each slice's end is the next slice's start, so the final slice keeps its
                     // default end; slices must be in ascending sample order for this to hold.
                     previous.SampleEnd = gs.SampleBegin;
                 }
