@@ -86,11 +86,14 @@ namespace Tests
                 Assert.Empty(patch.PatchAttributesMap);
             }
             Assert.Equal(new long[] { 3 }, Sql(file, "SELECT PatchId FROM PatchAttributeInstance"));
+            foreach (string name in new[] { "Style", "Tempo", "Gain", "Made", "Loop", "Name" })
+                LibrariesDb.Instance.AddPatchAttributeInstance(Patch(4), name, "x", AttributeType.STRING, false);
 
-            // Opened again, the database gives back the attribute, its value and the patch's tag.
+            // Opened again, the database gives back the attributes by name, the value and the patch's tag.
             LibrariesDb.Instance.Open(file);
             tagged.ForceLoadPatchAttributeInstances();
             Assert.Equal("Rock", tagged.PatchAttributesMap.Single().Value);
+            Assert.Equal(new[] { "Gain", "Genre", "Loop", "Made", "Name", "Style", "Tempo" }, PatchAttributesCache.Instance.PatchAttributes.Select(attribute => attribute.Name));
             Assert.True(PatchAttributesCache.Instance.GetPatchAttributeByName("Genre").UseDomainValues);
         }
 

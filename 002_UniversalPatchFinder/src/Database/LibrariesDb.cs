@@ -41,7 +41,7 @@ namespace UniversalPatchFinder.Database
             Command(Schema).ExecuteNonQuery();
 
             List<PatchAttribute> attributes = new List<PatchAttribute>();
-            using (SQLiteDataReader reader = Command("SELECT Id, Name, Type, UseDomainValues FROM PatchAttribute").ExecuteReader())
+            using (SQLiteDataReader reader = Command("SELECT Id, Name, Type, UseDomainValues FROM PatchAttribute ORDER BY Name COLLATE NOCASE").ExecuteReader())
             {
                 while (reader.Read())
                 {
