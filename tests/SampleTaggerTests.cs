@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SampleTagger.Log;
@@ -36,10 +37,17 @@ namespace Tests
         {
             byte[] info = Concat(Ascii("INFO"), Chunk("INAM", false, Ascii("Funk loop\0")), Chunk("IART", false, Ascii("Studio\0")));
             byte[] afmd = Ascii("\0instrument\0Bass\0instrumentCategory\0Electric\0descriptors\0Dark\0Clean\0");
-            string path = Write("funk.wav", Riff(Fmt(2, 44100, 16), Acid(12, 4, 3, 96.04f), Chunk("LIST", false, info), Chunk("AFmd", false, afmd), Chunk("data", false, new byte[8])));
+            // An odd-sized chunk whose pad byte is not zero, and a second AFmd chunk right after the
+            // list, whose last text is odd-sized too.
+            byte[] odd = Concat(Ascii("junk"), Le(3), Ascii("abcX"));
+            string path = Write("funk.wav", Riff(Fmt(2, 44100, 16), odd, Acid(12, 4, 3, 96.04f), Chunk("LIST", false, info), Chunk("AFmd", false, Ascii("instrument\0Keys\0")),
+                Chunk("AFmd", false, afmd), Chunk("data", false, new byte[8])));
 
-            AssertTags(Scan(path), "NB_CHANNELS=2", "SAMPLERATE=44100", "BITDEPTH=16", "TEMPO=96", "TIME_SIGNATURE=3/4", "BEATS=12", "BARS=4",
-                "INAM=Funk loop", "IART=Studio", "instrument=Bass", "instrumentCategory=Electric", "descriptors=Dark", "descriptors=Clean");
+            List<string> tags = Scan(path);
+
+            AssertTags(tags, "NB_CHANNELS=2", "SAMPLERATE=44100", "BITDEPTH=16", "TEMPO=96", "TIME_SIGNATURE=3/4", "BEATS=12", "BARS=4",
+                "INAM=Funk loop", "IART=Studio", "instrument=Bass", "instrument=Keys", "instrumentCategory=Electric", "descriptors=Dark", "descriptors=Clean");
+            Assert.DoesNotContain(tags, tag => tag.StartsWith("AFmd"));
         }
 
         [Fact]
@@ -54,6 +62,10 @@ namespace Tests
 
             AssertTags(Scan(path), "NB_CHANNELS=2", "SAMPLERATE=22050.5", "BITDEPTH=24", "VENDOR=ACME", "TEMPO=120", "BARS=2", "TIME_SIGNATURE=4/4",
                 "instrument=Drums", "instrumentCategory=Kit", "style=Rock", "substyle=Indie", "descriptors=Punchy", "descriptors=Dry", "genre=rock", "genre=pop");
+            // A basc chunk whose beat count is zero still gives the tempo, and no bars.
+            List<string> noBeats = Scan(Write("nobeats.aif", Form(Comm(2, 88202, 24), Chunk("basc", true, Concat(Be(1, 8, (short)0, (short)0, (short)0, (short)4, (short)0))))));
+            AssertTags(noBeats, "TEMPO=120", "TIME_SIGNATURE=0/4");
+            Assert.DoesNotContain(noBeats, tag => tag.StartsWith("BARS"));
         }
 
         [Fact]
@@ -80,9 +92,15 @@ namespace Tests
         public void EveryFile_TagsPathTempoLengthAndCreationDate()
         {
             string path = Write("kick_98bpm.wav", Riff());
+            Directory.CreateDirectory(Path.Combine(Folder, "take5"));
+            List<string> tags = null;
 
-            AssertTags(Scan(path), "TEMPO=98", "FILE_LENGTH=12",
-                "FILE_CREATION_DATE=" + string.Format("{0:yyyy/MM/dd HH:mm:ss}", new FileInfo(path).CreationTime));
+            InGermanCulture(() => tags = Scan(path));
+
+            AssertTags(tags, "TEMPO=98", "FILE_LENGTH=12",
+                "FILE_CREATION_DATE=" + string.Format(CultureInfo.InvariantCulture, "{0:yyyy/MM/dd HH:mm:ss}", new FileInfo(path).CreationTime));
+            // No digit in the file name: the folder's number is no tempo.
+            Assert.DoesNotContain(Scan(Write("take5/fast_bpm.wav", Riff())), tag => tag.StartsWith("TEMPO"));
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 // The tests share the program's singletons (logger, database, caches), so they run one at a time.
@@ -25,6 +27,23 @@ namespace Tests
             string path = Path.Combine(Folder, name);
             File.WriteAllBytes(path, Concat(parts));
             return path;
+        }
+
+        /// <summary>
+        /// Runs the action under a culture whose dates read 05.03.2020 and whose decimals take a comma.
+        /// </summary>
+        public static void InGermanCulture(Action action)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         public static byte[] Concat(params byte[][] parts)

@@ -88,12 +88,16 @@ namespace Tests
             Assert.Equal(new long[] { 3 }, Sql(file, "SELECT PatchId FROM PatchAttributeInstance"));
             foreach (string name in new[] { "Style", "Tempo", "Gain", "Made", "Loop", "Name" })
                 LibrariesDb.Instance.AddPatchAttributeInstance(Patch(4), name, "x", AttributeType.STRING, false);
+            InGermanCulture(() => LibrariesDb.Instance.AddPatchAttributeInstance(Patch(4), "Added", "2020/03/05 12:30:00", AttributeType.DATE, false));
 
             // Opened again, the database gives back the attributes by name, the value and the patch's tag.
             LibrariesDb.Instance.Open(file);
             tagged.ForceLoadPatchAttributeInstances();
             Assert.Equal("Rock", tagged.PatchAttributesMap.Single().Value);
-            Assert.Equal(new[] { "Gain", "Genre", "Loop", "Made", "Name", "Style", "Tempo" }, PatchAttributesCache.Instance.PatchAttributes.Select(attribute => attribute.Name));
+            LibraryPatch dated = Patch(4);
+            dated.ForceLoadPatchAttributeInstances();
+            Assert.Equal(new DateTime(2020, 3, 5, 12, 30, 0), dated.PatchAttributesMap.Single(tag => tag.Attribute.Name == "Added").DateValue);
+            Assert.Equal(new[] { "Added", "Gain", "Genre", "Loop", "Made", "Name", "Style", "Tempo" }, PatchAttributesCache.Instance.PatchAttributes.Select(attribute => attribute.Name));
             Assert.True(PatchAttributesCache.Instance.GetPatchAttributeByName("Genre").UseDomainValues);
         }
 
@@ -166,6 +170,10 @@ namespace Tests
             Assert.True(flag.BoolValue);
             Assert.Equal(42, count.IntValue);
             Assert.Throws<FormatException>(() => date.Value = "05/03/2020");
+            InGermanCulture(() => date.DateValue = new DateTime(2020, 3, 5, 12, 30, 0));
+            Assert.Equal("2020/03/05 12:30:00", date.Value);
+            count.IntValue = null;
+            Assert.Null(count.Value);
             PatchAttributeInstance domain = new PatchAttributeInstance { Attribute = new PatchAttribute { Type = AttributeType.STRING, UseDomainValues = true } };
             Assert.ThrowsAny<Exception>(() => domain.Value = "free text");
         }
@@ -223,7 +231,7 @@ namespace Tests
 
             Assert.Equal("Original Tempo: 120 4/4 (ACID)", acid.GetInfo());
             XElement[] points = XDocument.Load(GeistApi.GeistSliceFilename(path)).Descendants("SlicePoint").Take(3).ToArray();
-            Assert.Equal(new[] { "0-44100", "44100-132300", "132300" }, points.Select(p => p.Attribute("Start").Value + (p == points[2] ? "" : "-" + p.Attribute("End").Value)));
+            Assert.Equal(new[] { "0-44100", "44100-132300", "132300-176400" }, points.Select(p => p.Attribute("Start").Value + "-" + p.Attribute("End").Value));
             Assert.False(ACIDApi.isACIDFile(Write("plain.wav", Riff(Fmt(1, 44100, 16), Chunk("data", false, new byte[2])))));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UPFPlugin;
 using SampleTagger.Log;
@@ -108,10 +109,10 @@ namespace SampleTagger
 			int bpmIndex = ctx.Fullpath.ToLower().IndexOf("bpm");
 			if (bpmIndex != -1) {
 				String tempo = "";
-				// Try to read the number behind 'bpm'
+				// Try to read the number behind 'bpm', within its own file or folder name
 				for(; bpmIndex > 0; bpmIndex--) {
 					char c = ctx.Fullpath[bpmIndex];
-					if (c >= '0' && c <= '9')
+					if ((c >= '0' && c <= '9') || c == '\\' || c == '/')
 						break;
 				}
 				// Walks left from the last digit found, so "120bpm" yields "120"; the character at
@@ -133,7 +134,7 @@ namespace SampleTagger
 			// File properties
 			FileInfo finfo = new FileInfo(ctx.Fullpath);
 			Tag(ctx, PredefinedPatchAttribute.FILE_LENGTH.ToString(), finfo.Length.ToString());
-			Tag(ctx, PredefinedPatchAttribute.FILE_CREATION_DATE.ToString(), string.Format( "{0:yyyy/MM/dd HH:mm:ss}", finfo.CreationTime ));
+			Tag(ctx, PredefinedPatchAttribute.FILE_CREATION_DATE.ToString(), string.Format( CultureInfo.InvariantCulture, "{0:yyyy/MM/dd HH:mm:ss}", finfo.CreationTime ));
 		}
 		
 		void Tag(UPFContext ctx, String key, String value) {

@@ -168,11 +168,12 @@ namespace SampleTagger.Parsers
 				// Beats per minute: e.g. 8 beats over 4 seconds gives 8 / (4/60) = 120.0.
 				float tempo = (float)Math.Round((float)(duration / ( lengthInSeconds / 60.0 )), 1);
 
-				// A zero beat count here throws DivideByZeroException.
-				int bars = duration/beats;
+				// A zero beat count gives no bar count.
+				int bars = beats != 0 ? duration/beats : 0;
 
 				info.AddField(PredefinedPatchAttribute.TEMPO, tempo);
-				info.AddField(PredefinedPatchAttribute.BARS, bars);
+				if (beats != 0)
+					info.AddField(PredefinedPatchAttribute.BARS, bars);
 				info.AddField(PredefinedPatchAttribute.TIME_SIGNATURE, beats + "/" + denominator);
 			}
 			else if (chunkId == "trns") {
@@ -287,6 +288,8 @@ namespace SampleTagger.Parsers
 		  	                if (reader.Name == "ATTR")
                             {
                                 isATTR = true;
+                                // Each ATTR starts with no value, so an empty VALUE keeps no earlier one.
+                                attrValue = "";
                             }
                             if (reader.Name == "NAME")
                             {

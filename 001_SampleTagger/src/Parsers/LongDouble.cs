@@ -57,7 +57,7 @@ namespace SampleTagger.Parsers
 				throw new OverflowException();
 			if (exponent < -51)
 				return 0.0;
-			if (exponent < 0) {
+			if (exponent <= 0) {
 				mantissa |= 0x10000000000000L;
 				// Too small for a normal double: the implicit bit is made explicit and shifted in
 				// to form a subnormal.

@@ -86,6 +86,12 @@ namespace SampleTagger.Parsers
 		};
 		///https://play.golang.org/p/LvCUs4_Rhf
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		private delegate byte TDLLOpenProc();
+		
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		private delegate void TDLLCloseProc();
+		
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		private delegate int REXCreateCallback(int percentFinished, IntPtr param);
 		
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -135,6 +141,10 @@ namespace SampleTagger.Parsers
 		private const string kREXRenderPreviewBatchProcName = "REXRenderPreviewBatch";
 		private const string kREXSetPreviewTempoProcName = "REXSetPreviewTempo";
 
+		private TDLLOpenProc tDLLOpenProc;
+		
+		private TDLLCloseProc tDLLCloseProc;
+		
 		private TREXCreateProc tREXCreateProc;
 		
 		private TREXDeleteProc tREXDeleteProc;
@@ -192,7 +202,8 @@ namespace SampleTagger.Parsers
 
 		/// <summary>
 		/// Must succeed before any other call, since the delegates used below are bound here.
-		/// Returns false only if the DLL cannot load; entry points are not checked one by one.
+		/// Returns false if the DLL cannot load or its Open entry fails; entry points are not
+		/// checked one by one.
 		/// </summary>
 		public bool Open()
 		{
@@ -201,6 +212,8 @@ namespace SampleTagger.Parsers
 			{
 				return false;
 			}
+			IntPtr ip_Open        = GetProcAddress(REXAPIHandle, kDLLOpenProcName);
+			IntPtr ip_Close       = GetProcAddress(REXAPIHandle, kDLLCloseProcName);
 			IntPtr ip_REXCreate   = GetProcAddress(REXAPIHandle, kREXCreateProcName);
 			IntPtr ip_REXDelete   = GetProcAddress(REXAPIHandle, kREXDeleteProcName);
 			IntPtr ip_REXGetInfo  = GetProcAddress(REXAPIHandle, kREXGetInfoProcName);
@@ -211,6 +224,8 @@ namespace SampleTagger.Parsers
 			IntPtr ip_REXSetOutputSampleRate = GetProcAddress(REXAPIHandle, kREXSetOutputSampleRateProcName);
 			IntPtr ip_REXSetPreviewTempo = GetProcAddress(REXAPIHandle, kREXSetPreviewTempoProcName);
 			
+			tDLLOpenProc = (TDLLOpenProc) Marshal.GetDelegateForFunctionPointer(ip_Open, typeof(TDLLOpenProc));
+			tDLLCloseProc = (TDLLCloseProc) Marshal.GetDelegateForFunctionPointer(ip_Close, typeof(TDLLCloseProc));
 			tREXCreateProc = (TREXCreateProc) Marshal.GetDelegateForFunctionPointer(ip_REXCreate, typeof(TREXCreateProc));
 			tREXDeleteProc = (TREXDeleteProc) Marshal.GetDelegateForFunctionPointer(ip_REXDelete, typeof(TREXDeleteProc));
 			tREXGetInfoProc = (TREXGetInfoProc) Marshal.GetDelegateForFunctionPointer(ip_REXGetInfo, typeof(TREXGetInfoProc));
@@ -221,12 +236,12 @@ namespace SampleTagger.Parsers
 			tREXSetOutputSampleRateProc = (TREXSetOutputSampleRateProc) Marshal.GetDelegateForFunctionPointer(ip_REXSetOutputSampleRate, typeof(TREXSetOutputSampleRateProc));
 			tREXSetPreviewTempoProc = (TREXSetPreviewTempoProc) Marshal.GetDelegateForFunctionPointer(ip_REXSetPreviewTempo, typeof(TREXSetPreviewTempoProc));
 
-			return true;
+			// The library's own initialisation, which every REX call needs.
+			return tDLLOpenProc() != 0;
 		}
 
 		/// <summary>
-		/// Reloads only when the name changes; asking again for the current file returns false, so
-		/// GetInfo then returns null.
+		/// Reloads only when the name changes; asking again for the current file keeps the loaded one.
 		/// </summary>
 		bool LoadREXFile(string filename)
 		{
@@ -248,7 +263,7 @@ namespace SampleTagger.Parsers
 					Log(e.ToString());
 				}
 			}
-			return false;
+			return currentFilename == filename;
 		}
 		/// <summary>
 		/// The buffer is pinned only during REXCreate; data keeps the array referenced until the
@@ -295,9 +310,9 @@ namespace SampleTagger.Parsers
 
 			// Example: fPPQLength 122880 / 15360 gives 8 beats.
 			var beats = (int) (this.currenREXInfo.fPPQLength / TICKPERQUARTER);
-			// Bars are beats divided by the denominator; 8 beats in 4/4 give 2. A zero denominator
+			// Bars are beats divided by the numerator; 6 beats in 3/4 give 2. A zero numerator
 			// throws.
-			var nbars = beats / this.currenREXInfo.fTimeSignDenom;
+			var nbars = beats / this.currenREXInfo.fTimeSignNom;
 
 			info.AddField(PredefinedPatchAttribute.BITDEPTH, this.currenREXInfo.fBitDepth);
 			info.AddField(PredefinedPatchAttribute.NB_CHANNELS, this.currenREXInfo.fChannels);
@@ -321,16 +336,19 @@ namespace SampleTagger.Parsers
 				this.tREXDeleteProc(ref rexhandle);
 				rexhandle = IntPtr.Zero;
 				data = null;
+				currentFilename = null;
 			}
 		}
 		/// <summary>
-		/// Releases the open file before unloading the DLL, since REXDelete lives in it.
+		/// Releases the open file and closes the library before unloading the DLL, since REXDelete
+		/// and Close live in it.
 		/// </summary>
 		public void Close()
 		{
 			CloseCurrentREXFile();
 			if(REXAPIHandle != IntPtr.Zero)
 			{
+				this.tDLLCloseProc();
 				FreeLibrary(REXAPIHandle);
 				REXAPIHandle = IntPtr.Zero;
 			}

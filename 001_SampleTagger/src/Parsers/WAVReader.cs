@@ -99,10 +99,10 @@ namespace SampleTagger.Parsers
 				ReadAppleNSKeyedArchiver(subchunksize);
 			}
 			// Seeking from the saved chunk start means the handlers above may read any amount, or
-			// none, without desynchronising the next chunk.
+			// none, without desynchronising the next chunk. An odd-sized chunk is followed by a pad byte.
 			try
 			{
-				Reader.BaseStream.Seek(nextsubchunkStart + subchunksize, SeekOrigin.Begin);
+				Reader.BaseStream.Seek(nextsubchunkStart + subchunksize + subchunksize % 2, SeekOrigin.Begin);
 			}
 			catch(Exception)
 			{
@@ -133,10 +133,10 @@ namespace SampleTagger.Parsers
 					if (curString.Length > 0) {
 						if (!curString.StartsWith("NS") && curString.Length > 1) {
 							if (listToRecord.Contains(curString)) {
-								// start recording
-								list = new List<string>();
-								// Add throws if the same key appears twice in one file.
-								dictionnary.Add(curString, list);
+								// start recording; a key seen again adds to its list
+								if (!dictionnary.ContainsKey(curString))
+									dictionnary.Add(curString, new List<string>());
+								list = dictionnary[curString];
 							} else {
 								if (list != null) {
 									list.Add(curString);
@@ -165,6 +165,8 @@ namespace SampleTagger.Parsers
 					return;
 				}
 				var bytes = ReadBytes(hlength);
+				// An odd-sized text is followed by a pad byte.
+				ReadBytes(hlength % 2);
 				var key = Encoding.UTF8.GetString(bytes).Trim();
 				// Text after the first NUL is dropped, so padded values keep only their content.
 				var zero_index = key.IndexOf('\0');

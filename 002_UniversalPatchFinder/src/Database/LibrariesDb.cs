@@ -123,7 +123,7 @@ namespace UniversalPatchFinder.Database
             patch.PatchAttributesMap.Add(patchAttributeInstance);
 
             // A date keeps its parsed text, so that "now" is stored as the time it meant.
-            string text = patchAttributeInstance.DateValue.HasValue ? string.Format("{0:yyyy/MM/dd HH:mm:ss}", patchAttributeInstance.DateValue) : patchAttributeInstance.Value;
+            string text = patchAttributeInstance.DateValue.HasValue ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:yyyy/MM/dd HH:mm:ss}", patchAttributeInstance.DateValue) : patchAttributeInstance.Value;
             Command("INSERT INTO PatchAttributeInstance (PatchId, AttributeId, DomainValueId, Value, NumericValue) VALUES (@p0, @p1, @p2, @p3, @p4)",
                 patch.Id, attribute.Id, patchAttributeInstance.DomainValueId, text, NumericValue(patchAttributeInstance)).ExecuteNonQuery();
             patchAttributeInstance.Id = connection.LastInsertRowId;

@@ -45,14 +45,16 @@ namespace UniversalPatchFinder.Player
 
                 if (previous != null)
                 {
-                    // Each slice's end is the next slice's start, so the final slice keeps its
-                    // default end; slices must be in ascending sample order for this to hold.
+                    // Each slice's end is the next slice's start, and the final slice ends with the
+                    // data; slices must be in ascending sample order for this to hold.
                     previous.SampleEnd = gs.SampleBegin;
                 }
                 previous = gs;
 
                 g.Add(gs);
             }
+            if (previous != null)
+                previous.SampleEnd = (int)duration_in_samples;
 
             GeistApi geistApi = new GeistApi();
             geistApi.ExportGeistSlices(filename, tempo, number_of_bars, g);
@@ -75,9 +77,8 @@ namespace UniversalPatchFinder.Player
                 long l;
                 int i;
 
-                Stream wfile = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                chunks.AddRange(new WaveFileReader(wfile).ExtraChunks);
-                wfile.Close();
+                using (Stream wfile = new FileStream(filename, FileMode.Open, FileAccess.Read))
+                    chunks.AddRange(new WaveFileReader(wfile).ExtraChunks);
 
                 foreach (RiffChunk c in chunks)
                 {
@@ -114,88 +115,94 @@ namespace UniversalPatchFinder.Player
             List<RiffChunk> chunks = new List<RiffChunk>();
 
             Stream wfile = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            WaveFileReader reader = new WaveFileReader(wfile);
-            format = reader.WaveFormat;
-            i = (int)reader.Length;
-            chunks.AddRange(reader.ExtraChunks);
-
-            // i is the data chunk length in bytes, so dividing by bytes per sample and channel
-            // count gives frames; e.g. 705600 bytes of 16-bit stereo is 176400 frames. Integer
-            // division happens before the float store.
-            duration_in_samples = i / (format.BitsPerSample / 8) / format.Channels;
-            
-            foreach (RiffChunk rc in chunks)
+            try
             {
-                Logger.Instance.Log("Chunk: " + rc.IdentifierAsString);
+                WaveFileReader reader = new WaveFileReader(wfile);
+                format = reader.WaveFormat;
+                i = (int)reader.Length;
+                chunks.AddRange(reader.ExtraChunks);
 
-                if (rc.IdentifierAsString == "acid")
+                // i is the data chunk length in bytes, so dividing by bytes per sample and channel
+                // count gives frames; e.g. 705600 bytes of 16-bit stereo is 176400 frames. Integer
+                // division happens before the float store.
+                duration_in_samples = i / (format.BitsPerSample / 8) / format.Channels;
+            
+                foreach (RiffChunk rc in chunks)
                 {
-                    // Reading a chunk moves the stream, so the position is reset to the chunk's
-                    // own data before each read.
-                    wfile.Position = rc.StreamPosition;
-                    byte[] buffer = new byte[rc.Length];
-                    wfile.Read(buffer, 0, rc.Length);
+                    Logger.Instance.Log("Chunk: " + rc.IdentifierAsString);
 
-                    int type = BitConverter.ToInt32(buffer, 0);
-                    short unk1 = BitConverter.ToInt16(buffer, 4);
-                    short unk2 = BitConverter.ToInt16(buffer, 6);
-                    float unk3 = BitConverter.ToSingle(buffer, 8);
-
-                    number_of_beats = BitConverter.ToInt32(buffer, 12);
-                    meter_denominator = BitConverter.ToInt16(buffer, 16);
-                    meter_numerator = BitConverter.ToInt16(buffer, 18);
-                    // Tempo is rounded to one decimal place before it is logged, shown in GetInfo
-                    // or exported.
-                    tempo = (float)Math.Round(BitConverter.ToSingle(buffer, 20),1);                       
-
-                    // Integer division drops a partial bar; e.g. 10 beats in 4/4 gives 2 bars. A
-                    // zero numerator throws here.
-                    number_of_bars = number_of_beats / meter_numerator;
-                        
-                    Logger.Instance.Log("ACID filetype:" + type);
-                    Logger.Instance.Log("ACID number_of_bars:" + number_of_bars);                    
-                    Logger.Instance.Log("ACID Original Tempo: " + tempo + " " + meter_numerator +"/"+ meter_denominator);
-                }
-
-                if (rc.IdentifierAsString == "strc")
-                {
-                    wfile.Position = rc.StreamPosition;
-                    byte[] buffer = new byte[rc.Length];
-                    wfile.Read(buffer, 0, rc.Length);
-
-                    int unk1 = BitConverter.ToInt32(buffer, 0);
-                    int numberOfSlices = BitConverter.ToInt32(buffer, 4);
-
-                    int unk2 = BitConverter.ToInt32(buffer, 8);
-                    int unk3 = BitConverter.ToInt32(buffer, 12);
-                    int unk4 = BitConverter.ToInt32(buffer, 16);
-                    int unk5 = BitConverter.ToInt32(buffer, 20);
-                    int unk6 = BitConverter.ToInt32(buffer, 24);
-
-                    for (int k = 0; k < numberOfSlices; k++)
+                    if (rc.IdentifierAsString == "acid")
                     {
-                        // Slice records are 32 bytes each, starting after a 28-byte header of
-                        // seven 32-bit fields.
-                        int index = 28 + k * 32;
-                        int m1 = BitConverter.ToInt32(buffer, index);
-                        int unk7 = BitConverter.ToInt32(buffer, index + 4);
-                        long Samplepos = BitConverter.ToInt64(buffer, index + 8);
-                        Int64 unk8 = BitConverter.ToInt64(buffer, index + 16);
-                        int unk9 = BitConverter.ToInt32(buffer, index + 24);
-                        short unk10 = BitConverter.ToInt16(buffer, index + 28); 
-                        short unk11 = BitConverter.ToInt16(buffer, index + 30); 
+                        // Reading a chunk moves the stream, so the position is reset to the chunk's
+                        // own data before each read.
+                        wfile.Position = rc.StreamPosition;
+                        byte[] buffer = new byte[rc.Length];
+                        wfile.Read(buffer, 0, rc.Length);
 
-                        ACIDSlice slice = new ACIDSlice();
-                        slice.Samplepos = Samplepos;
-                        // Ids follow insertion order across all strc chunks, so a second strc
-                        // chunk continues numbering rather than restarting.
-                        slice.Id = slices.Count;
+                        int type = BitConverter.ToInt32(buffer, 0);
+                        short unk1 = BitConverter.ToInt16(buffer, 4);
+                        short unk2 = BitConverter.ToInt16(buffer, 6);
+                        float unk3 = BitConverter.ToSingle(buffer, 8);
 
-                        slices.Add(slice);
+                        number_of_beats = BitConverter.ToInt32(buffer, 12);
+                        meter_denominator = BitConverter.ToInt16(buffer, 16);
+                        meter_numerator = BitConverter.ToInt16(buffer, 18);
+                        // Tempo is rounded to one decimal place before it is logged, shown in GetInfo
+                        // or exported.
+                        tempo = (float)Math.Round(BitConverter.ToSingle(buffer, 20),1);                       
+
+                        // Integer division drops a partial bar; e.g. 10 beats in 4/4 gives 2 bars. A
+                        // zero numerator throws here.
+                        number_of_bars = number_of_beats / meter_numerator;
+                        
+                        Logger.Instance.Log("ACID filetype:" + type);
+                        Logger.Instance.Log("ACID number_of_bars:" + number_of_bars);                    
+                        Logger.Instance.Log("ACID Original Tempo: " + tempo + " " + meter_numerator +"/"+ meter_denominator);
+                    }
+
+                    if (rc.IdentifierAsString == "strc")
+                    {
+                        wfile.Position = rc.StreamPosition;
+                        byte[] buffer = new byte[rc.Length];
+                        wfile.Read(buffer, 0, rc.Length);
+
+                        int unk1 = BitConverter.ToInt32(buffer, 0);
+                        int numberOfSlices = BitConverter.ToInt32(buffer, 4);
+
+                        int unk2 = BitConverter.ToInt32(buffer, 8);
+                        int unk3 = BitConverter.ToInt32(buffer, 12);
+                        int unk4 = BitConverter.ToInt32(buffer, 16);
+                        int unk5 = BitConverter.ToInt32(buffer, 20);
+                        int unk6 = BitConverter.ToInt32(buffer, 24);
+
+                        for (int k = 0; k < numberOfSlices; k++)
+                        {
+                            // Slice records are 32 bytes each, starting after a 28-byte header of
+                            // seven 32-bit fields.
+                            int index = 28 + k * 32;
+                            int m1 = BitConverter.ToInt32(buffer, index);
+                            int unk7 = BitConverter.ToInt32(buffer, index + 4);
+                            long Samplepos = BitConverter.ToInt64(buffer, index + 8);
+                            Int64 unk8 = BitConverter.ToInt64(buffer, index + 16);
+                            int unk9 = BitConverter.ToInt32(buffer, index + 24);
+                            short unk10 = BitConverter.ToInt16(buffer, index + 28); 
+                            short unk11 = BitConverter.ToInt16(buffer, index + 30); 
+
+                            ACIDSlice slice = new ACIDSlice();
+                            slice.Samplepos = Samplepos;
+                            // Ids follow insertion order across all strc chunks, so a second strc
+                            // chunk continues numbering rather than restarting.
+                            slice.Id = slices.Count;
+
+                            slices.Add(slice);
+                        }
                     }
                 }
             }
-            wfile.Close();
+            finally
+            {
+                wfile.Close();
+            }
         }
 
     }

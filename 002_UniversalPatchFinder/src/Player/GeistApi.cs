@@ -59,7 +59,7 @@ namespace UniversalPatchFinder.Player
 			
 			f.WriteLine("<root>");
 			f.WriteLine("\t<StepPattern name=\"StepPattern\" Ver=\"2\" LockState=\"false\" PatternSteps=\"" + looplength_in_steps + "\" MonoModeActive=\"false\" SyncMode=\"Slave\" Resolution=\"1/" + resolution + "\">");
-			f.WriteLine("\t\t<FixedString name=\"PatternName\" string=\"" + name + "\" />");
+			f.WriteLine("\t\t<FixedString name=\"PatternName\" string=\"" + System.Security.SecurityElement.Escape(name) + "\" />");
 			
 			for(int i=0; i<16; i++)
 			{
@@ -129,7 +129,7 @@ namespace UniversalPatchFinder.Player
 			}
 			f.WriteLine("\t</VObjectArray>");
 			// Beats is always written as zero here.
-			f.WriteLine("\t\t<AudioFileMetaData name=\"Meta\" Ver=\"2\" BPM=\"" + tempo + "\" Beats=\"" + totalBeats + "\" Bars=\"" + nbBars + "\" Pitch=\"440\">");
+			f.WriteLine("\t\t<AudioFileMetaData name=\"Meta\" Ver=\"2\" BPM=\"" + tempo.ToString().Replace(',', '.') + "\" Beats=\"" + totalBeats + "\" Bars=\"" + nbBars + "\" Pitch=\"440\">");
 			f.WriteLine("\t\t\t<FixedString name=\"Name\" string=\"\" />");
 			f.WriteLine("\t\t\t<FixedString name=\"Author\" string=\"\" />");
 			f.WriteLine("\t\t\t<FixedString name=\"Desc\" string=\"\" />");
@@ -145,7 +145,7 @@ namespace UniversalPatchFinder.Player
 				f.WriteLine("\t\t<SlicePoint Ver=\"2\" Start=\"" + s.SampleBegin + "\" End=\"" + s.SampleEnd + "\" Locked=\"false\" Deleted=\"false\" Pos=\"0\" Type=\"No type\" />");
 			}
 			f.WriteLine("\t</VObjectArray>");
-			f.WriteLine("\t\t<AudioFileMetaData name=\"Meta\" Ver=\"2\" BPM=\"" + tempo + "\" Beats=\"" + totalBeats + "\" Bars=\"" + nbBars + "\" Pitch=\"440\">");
+			f.WriteLine("\t\t<AudioFileMetaData name=\"Meta\" Ver=\"2\" BPM=\"" + tempo.ToString().Replace(',', '.') + "\" Beats=\"" + totalBeats + "\" Bars=\"" + nbBars + "\" Pitch=\"440\">");
 			f.WriteLine("\t\t\t<FixedString name=\"Name\" string=\"\" />");
 			f.WriteLine("\t\t\t<FixedString name=\"Author\" string=\"\" />");
 			f.WriteLine("\t\t\t<FixedString name=\"Desc\" string=\"\" />");

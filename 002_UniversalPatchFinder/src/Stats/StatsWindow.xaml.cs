@@ -28,6 +28,7 @@ namespace UniversalPatchFinder.Stats {
 			StatsWindowModel.Instance.Libraries = null;
 			StatsWindowModel.Instance.Statistics = null;
 			StatsWindowModel.Instance.Total = null;
+			StatsWindowModel.Instance.Count = null;
 		}
 
 		/// <summary>
@@ -40,6 +41,7 @@ namespace UniversalPatchFinder.Stats {
 			StatsWindowModel.Instance.Libraries = libraries;
 			StatsWindowModel.Instance.Statistics = null;
 			StatsWindowModel.Instance.Total = null;
+			StatsWindowModel.Instance.Count = null;
 		}
 
 		/// <summary>

@@ -30,15 +30,15 @@ namespace UniversalPatchFinder.model
             get { return this.domainValueId; }
             set
             {
-                this.domainValueId = value;
-                if (domainValueId.HasValue)
+                if (value.HasValue)
                 {
-                    // The id has already been stored when the lookup fails, so the exception
-                    // leaves the instance holding an unknown id.
-                    PatchAttributeDomainValue pav = Attribute.GetPatchAttributeDomainValueById(domainValueId.Value);
+                    // The id is stored only once the lookup succeeds, so an unknown id is refused
+                    // and the instance keeps its previous one.
+                    PatchAttributeDomainValue pav = Attribute.GetPatchAttributeDomainValueById(value.Value);
                     if (pav == null)
-                        throw new Exception("PatchAttributeDomainValue " + domainValueId.Value + " not set in attribute !");
+                        throw new Exception("PatchAttributeDomainValue " + value.Value + " not set in attribute !");
                 }
+                this.domainValueId = value;
             }
         }
 
@@ -82,7 +82,7 @@ namespace UniversalPatchFinder.model
             }
         }
 
-        public new string Value
+        public override string Value
         {
             get { 
                 // A domain value id takes priority, and the shown text is the domain value's, not
@@ -115,7 +115,7 @@ namespace UniversalPatchFinder.model
         public bool? BoolValue
         {
             get { return boolValue; }
-            set { boolValue = value; this.Value = value.ToString(); }
+            set { boolValue = value; this.Value = value?.ToString(); }
         }
 
         public DateTime? DateValue
@@ -123,7 +123,7 @@ namespace UniversalPatchFinder.model
             get { return dateValue; }
             // Writes the text field directly, not through Value, so UpdateValue is not run and the
             // date is not parsed again.
-            set { dateValue = value; this.value = string.Format("{0:yyyy/MM/dd HH:mm:ss}", value); this.NotifyPropertyChanged("Value"); }
+            set { dateValue = value; this.value = string.Format(CultureInfo.InvariantCulture, "{0:yyyy/MM/dd HH:mm:ss}", value); this.NotifyPropertyChanged("Value"); }
         }
     }
 }

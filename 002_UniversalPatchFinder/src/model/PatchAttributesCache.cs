@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UniversalPatchFinder.Utils;
 
 namespace UniversalPatchFinder.model
@@ -20,11 +21,12 @@ namespace UniversalPatchFinder.model
                 throw new Exception("PatchID cannot be null");
 
             // The same object is stored in both maps. Another attribute already holding pa.Name
-            // makes the Add on line 33 throw after the id entry is added.
+            // makes the name Add below throw after the id entry is added. The cached entry is
+            // removed under the name it was stored with, which pa may have changed since.
             if (PatchAttributesById.ContainsKey(pa.Id.Value))
             {
                 PatchAttributesById.Remove(pa.Id.Value);
-                PatchAttributesByName.Remove(pa.Name);
+                PatchAttributesByName.Remove(PatchAttributesByName.First(entry => entry.Value.Id == pa.Id).Key);
             }
                 
             PatchAttributesById.Add(pa.Id.Value, pa);

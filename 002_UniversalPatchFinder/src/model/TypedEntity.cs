@@ -25,13 +25,14 @@ namespace UniversalPatchFinder.model
         }
 
 
-        public String Value
+        public virtual String Value
         {
             get { return this.value; }
             // UpdateValue runs first, so a value that cannot be converted throws before the stored
-            // text or notification changes.
+            // text or notification changes; null clears the text and is not converted.
             set {
-                UpdateValue(value);
+                if (value != null)
+                    UpdateValue(value);
                 this.value = value;
                 NotifyPropertyChanged("Value");
             }
@@ -41,20 +42,20 @@ namespace UniversalPatchFinder.model
         {
             get { return strValue; }
             // Each typed setter also writes the text form through Value, which converts it again
-            // to keep the typed field and text consistent.
-            set { strValue = value; Value = value.ToString(); }
+            // to keep the typed field and text consistent; null clears the text.
+            set { strValue = value; Value = value?.ToString(); }
         }
 
         public long? IntValue
         {
             get { return intValue; }
-            set { intValue = value; Value = value.ToString(); }
+            set { intValue = value; Value = value?.ToString(); }
         }
 
         public double? FloatValue
         {
             get { return floatValue; }
-            set { floatValue = value; Value = value.ToString(); }
+            set { floatValue = value; Value = value?.ToString(); }
         }
 
 
