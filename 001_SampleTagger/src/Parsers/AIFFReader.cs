@@ -168,12 +168,10 @@ namespace SampleTagger.Parsers
 				// Beats per minute: e.g. 8 beats over 4 seconds gives 8 / (4/60) = 120.0.
 				float tempo = (float)Math.Round((float)(duration / ( lengthInSeconds / 60.0 )), 1);
 
-				// A zero beat count gives no bar count.
-				int bars = beats != 0 ? duration/beats : 0;
-
 				info.AddField(PredefinedPatchAttribute.TEMPO, tempo);
+				// A zero beat count gives no bar count.
 				if (beats != 0)
-					info.AddField(PredefinedPatchAttribute.BARS, bars);
+					info.AddField(PredefinedPatchAttribute.BARS, duration/beats);
 				info.AddField(PredefinedPatchAttribute.TIME_SIGNATURE, beats + "/" + denominator);
 			}
 			else if (chunkId == "trns") {
