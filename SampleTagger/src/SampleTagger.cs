@@ -19,7 +19,6 @@ namespace SampleTagger
 		private RexAPI rexapi;
 		private AIFFReader aiff;
 		private WAVReader wav;
-		private DateTime initTime;
 		private bool useREXAPI = false;
 		
 		private AttributeType AttributeTypeFromIni( String value )
@@ -67,7 +66,6 @@ namespace SampleTagger
 		
 		public void Init( UPFContext ctx )
 		{
-			initTime = DateTime.Now;
 			LoadIniFile();
 		}
 		
@@ -148,9 +146,6 @@ namespace SampleTagger
 
 		public void Release( UPFContext ctx )
 		{
-			TimeSpan ts = DateTime.Now - initTime;
-			double ms = ts.TotalMilliseconds;
-			
 			if (useREXAPI) {
 				rexapi.Close();
 			}

@@ -155,11 +155,11 @@ namespace SampleTagger.Parsers
 			} else if (chunkId == "basc") {
 				BigIndianReadInt32();
 				int duration = BigIndianReadInt32();
-				int noop = BigIndianReadInt16();
-				int noop2 = BigIndianReadInt16();
+				BigIndianReadInt16();
+				BigIndianReadInt16();
 				int beats = BigIndianReadInt16();
 				int denominator = BigIndianReadInt16();
-				int noop3 = BigIndianReadInt16();
+				BigIndianReadInt16();
 				
 				// Depends on COMM having been read earlier; otherwise frames and rate are zero and
 				// the tempo is not a number.

@@ -69,23 +69,21 @@ namespace SampleTagger.Parsers
 		protected Int32 IndianSwap(Int32 value)
 		{
 			Int32 temp;
-			var val = value;
-			temp  =  (val >> 24) & 0xFF;
-			temp  |=  ((val >> 16) & 0xFF) << 8;
-			temp  |=  ((val >> 8) & 0xFF) << 16;
-			temp  |=  (val & 0xFF) << 24;
+			temp  =  (value >> 24) & 0xFF;
+			temp  |=  ((value >> 16) & 0xFF) << 8;
+			temp  |=  ((value >> 8) & 0xFF) << 16;
+			temp  |=  (value & 0xFF) << 24;
 			return temp;
 		}
 		/// <summary>
-		/// The cast sign-extends a negative value, but the masks keep only the low 16 bits, so
+		/// A negative value is sign-extended to int, but the masks keep only the low 16 bits, so
 		/// 0x0102 becomes 0x0201 and the result is never negative.
 		/// </summary>
 		protected int IndianSwap(Int16 value)
 		{
 			Int32 temp;
-			var val = (Int32)value;
-			temp  =  (val & 0xFF00) >> 8;
-			temp  |=  (val  & 0x00FF) << 8;
+			temp  =  (value & 0xFF00) >> 8;
+			temp  |=  (value  & 0x00FF) << 8;
 			return temp;
 		}
 
@@ -99,7 +97,7 @@ namespace SampleTagger.Parsers
 		}
 		protected Int32 ReadInt32()
 		{
-			return (Int32) Reader.ReadInt32();
+			return Reader.ReadInt32();
 		}
 		protected Int32 BigIndianReadInt16()
 		{
@@ -107,7 +105,7 @@ namespace SampleTagger.Parsers
 		}
 		protected Int32 ReadInt16()
 		{
-			return (Int32) Reader.ReadInt16();
+			return Reader.ReadInt16();
 		}
 		protected Int64 ReadInt64()
 		{

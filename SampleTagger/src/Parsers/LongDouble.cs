@@ -11,8 +11,7 @@ namespace SampleTagger.Parsers
 		{
 			int length = data.Length;
 			byte[] swapped = new byte[length];
-			// Only 10-byte values are ever passed, so the loop bound matches the array length.
-			for (int i = 0; i < 10; i++)
+			for (int i = 0; i < length; i++)
 				swapped[i] = data[length - 1 - i];
 			return swapped;
 		}

@@ -192,13 +192,11 @@ namespace SampleTagger.Parsers
 			ReadInt16(); //_k2i
 			ReadSingle();//float c
 
-			var val7 = ReadInt32();
+			var beats = ReadInt32();
 			var time_sig_denom = ReadInt16();
 			var time_sig_num = ReadInt16();
 			var tempo_sng = ReadSingle();
             tempo_sng = (float)Math.Round(tempo_sng, 1);
-
-			var beats = (int)val7;
 
 			info.AddField(PredefinedPatchAttribute.TEMPO, tempo_sng);
 			info.AddField(PredefinedPatchAttribute.TIME_SIGNATURE, time_sig_num+"/"+time_sig_denom);
@@ -207,7 +205,7 @@ namespace SampleTagger.Parsers
 			{
 				// Bars are beats divided by the numerator; 16 beats in 4/4 give 4 bars. The check
 				// above avoids division by zero.
-				var nbars = (int)val7 / (int)time_sig_num;
+				var nbars = beats / time_sig_num;
 				info.AddField(PredefinedPatchAttribute.BARS, nbars);
 			}
 		}

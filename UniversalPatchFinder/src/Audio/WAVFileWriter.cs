@@ -28,9 +28,9 @@ namespace UniversalPatchFinder.Audio
         {
             int BitsPerSample = bitDepth;
             int BlockAlign = BitsPerSample / 8 * nChannels;
-            int BytesPerSecond = (int)(SampleRate * BlockAlign); ;
+            int BytesPerSecond = (int)(SampleRate * BlockAlign);
             // bitDepth / 8 uses integer division, so depths below 8 bits give zero.
-            int DataSize = numsamples * nChannels * (bitDepth / 8); ;		
+            int DataSize = numsamples * nChannels * (bitDepth / 8);		
             // 36 is the header bytes after the RIFF size field: 4 for "WAVE", 24 for the fmt chunk
             // and 8 for the data chunk header.
             int ChunkSize = DataSize + 36;
@@ -38,19 +38,19 @@ namespace UniversalPatchFinder.Audio
             wav = new BinaryWriter(new FileStream(filename, FileMode.Create));
 
             WriteChunk(wav, "RIFF"); // "RIFF"
-            wav.Write((int)ChunkSize); //when finalized, filesize - 8		
+            wav.Write(ChunkSize); //when finalized, filesize - 8		
             WriteChunk(wav, "WAVE");// "WAVE"
             WriteChunk(wav, "fmt "); //"fmt "
-            wav.Write((int)16); //length of fmt header = 16		
+            wav.Write(16); //length of fmt header = 16		
             wav.Write((short)1); //linear PCM
             wav.Write((short)nChannels); //number of channels (1=mono,2=stereo)
             wav.Write((int)SampleRate); //samplerate e.g. CD = 44,100
-            wav.Write((int)BytesPerSecond); //wav rate = SampleRate * BlockAlign
+            wav.Write(BytesPerSecond); //wav rate = SampleRate * BlockAlign
             wav.Write((short)BlockAlign); //mono = 2, stereo = 4 = ((BitsPerSample/8)*Channels);
             wav.Write((short)BitsPerSample); //BITS per sample e.g. CD=16
 
             WriteChunk(wav, "data"); // "data"
-            wav.Write((int)DataSize); //size of raw audio data
+            wav.Write(DataSize); //size of raw audio data
 
             return true;
         }

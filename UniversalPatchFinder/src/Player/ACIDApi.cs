@@ -30,7 +30,7 @@ namespace UniversalPatchFinder.Player
 
             foreach(ACIDSlice slice in slices)
             {
-                float sampleSec = (float)slice.Samplepos / (float)format.SampleRate;
+                float sampleSec = (float)slice.Samplepos / format.SampleRate;
                 // Beat position scales the slice offset by beats per total frames; e.g. frame
                 // 44100 in a 176400-frame, 8-beat loop is beat 2.0. Frames are set in Open, so a
                 // zero-length data chunk divides by zero here.
@@ -73,10 +73,6 @@ namespace UniversalPatchFinder.Player
             {
                 List<RiffChunk> chunks = new List<RiffChunk>();
 
-                WaveFormat f;
-                long l;
-                int i;
-
                 using (Stream wfile = new FileStream(filename, FileMode.Open, FileAccess.Read))
                     chunks.AddRange(new WaveFileReader(wfile).ExtraChunks);
 
@@ -101,17 +97,13 @@ namespace UniversalPatchFinder.Player
 
         public string GetInfo()
         {
-            String s = "";
-            s += "Original Tempo: " + tempo + " " + meter_numerator + "/" + meter_denominator + " (ACID)";
-            return s;
+            return "Original Tempo: " + tempo + " " + meter_numerator + "/" + meter_denominator + " (ACID)";
         }
 
         public void Open(string filename)
         {
             this.filename = filename;
 
-            long l;
-            int i;
             List<RiffChunk> chunks = new List<RiffChunk>();
 
             Stream wfile = new FileStream(filename, FileMode.Open, FileAccess.Read);
@@ -119,13 +111,12 @@ namespace UniversalPatchFinder.Player
             {
                 WaveFileReader reader = new WaveFileReader(wfile);
                 format = reader.WaveFormat;
-                i = (int)reader.Length;
                 chunks.AddRange(reader.ExtraChunks);
 
-                // i is the data chunk length in bytes, so dividing by bytes per sample and channel
+                // Length is the data chunk length in bytes, so dividing by bytes per sample and channel
                 // count gives frames; e.g. 705600 bytes of 16-bit stereo is 176400 frames. Integer
                 // division happens before the float store.
-                duration_in_samples = i / (format.BitsPerSample / 8) / format.Channels;
+                duration_in_samples = (int)reader.Length / (format.BitsPerSample / 8) / format.Channels;
             
                 foreach (RiffChunk rc in chunks)
                 {

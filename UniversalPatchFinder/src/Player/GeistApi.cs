@@ -69,7 +69,7 @@ namespace UniversalPatchFinder.Player
 					GeistSlice s = slices[j];
 					// Slice start as a fraction of the loop, scaled to steps. E.g. 8 steps, 4
 					// beats (122880 ticks), PPQBegin 46080: 46080*8/122880 = 3.0, step 3.
-					float f_step = ((float)(s.PPQBegin * looplength_in_steps) / (float)looplength_in_ticks);
+					float f_step = ((float)(s.PPQBegin * looplength_in_steps) / looplength_in_ticks);
 					int step = (int) f_step;
 					float layer = f_step - step;
 					// Rounds to the nearest step; the leftover then lies in -0.5..0.5, so a slice
@@ -90,7 +90,7 @@ namespace UniversalPatchFinder.Player
 					int pad = j%16;
 					int lay = j/16;
 					string slayer, spad;
-					float newLay = (lay + 1)/ (float) 8.0f;
+					float newLay = (lay + 1)/ 8.0f;
 					// Decimal commas from the current culture are turned into points for the file.
 					slayer = newLay.ToString().Replace(',', '.');
 					// Maps the offset -0.5..0.5 onto Shift 0.25..0.75, with 0.5 meaning exactly on

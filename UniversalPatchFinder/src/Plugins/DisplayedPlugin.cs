@@ -43,7 +43,7 @@ namespace UniversalPatchFinder.Plugins
             {
                 // More than four dot-separated parts matches no branch, which also leaves Version
                 // null.
-                string[] parts_of_version = version.Split((char)'.');
+                string[] parts_of_version = version.Split('.');
                 if (parts_of_version.Length <= 1)
                 {
                     this.version = version;
