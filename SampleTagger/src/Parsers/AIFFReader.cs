@@ -154,10 +154,10 @@ namespace SampleTagger.Parsers
 				info.AddField(PredefinedPatchAttribute.VENDOR, str);
 			} else if (chunkId == "basc") {
 				BigIndianReadInt32();
-				int duration = BigIndianReadInt32();
+				int numBeats = BigIndianReadInt32();
 				BigIndianReadInt16();
 				BigIndianReadInt16();
-				int beats = BigIndianReadInt16();
+				int numerator = BigIndianReadInt16();
 				int denominator = BigIndianReadInt16();
 				BigIndianReadInt16();
 				
@@ -166,13 +166,13 @@ namespace SampleTagger.Parsers
 				double lengthInSeconds = NumSampleFrames / SampleRate;
 				
 				// Beats per minute: e.g. 8 beats over 4 seconds gives 8 / (4/60) = 120.0.
-				float tempo = (float)Math.Round((float)(duration / ( lengthInSeconds / 60.0 )), 1);
+				float tempo = (float)Math.Round((float)(numBeats / ( lengthInSeconds / 60.0 )), 1);
 
 				info.AddField(PredefinedPatchAttribute.TEMPO, tempo);
-				// A zero beat count gives no bar count.
-				if (beats != 0)
-					info.AddField(PredefinedPatchAttribute.BARS, duration/beats);
-				info.AddField(PredefinedPatchAttribute.TIME_SIGNATURE, beats + "/" + denominator);
+				// A zero numerator gives no bar count.
+				if (numerator != 0)
+					info.AddField(PredefinedPatchAttribute.BARS, numBeats/numerator);
+				info.AddField(PredefinedPatchAttribute.TIME_SIGNATURE, numerator + "/" + denominator);
 			}
 			else if (chunkId == "trns") {
 			} else if (chunkId == "cate") {
