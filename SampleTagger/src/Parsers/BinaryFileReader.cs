@@ -21,9 +21,9 @@ namespace SampleTagger.Parsers
 		protected T ByteArrayToStructure<T>(byte[] bytes) where T : struct
 		{
 			var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-			var stuff = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+			var structure = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
 			handle.Free();
-			return stuff;
+			return structure;
 		}
 		public SampleFileInfo Parse(string filename)
 		{

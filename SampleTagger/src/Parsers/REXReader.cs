@@ -20,11 +20,11 @@ namespace SampleTagger.Parsers
 		
 		private void ReadCAT() 
 		{
-			String str = ReadID();
+			String containerId = ReadID();
 			int size = BigIndianReadInt32();
-			String str2 = ReadID();
+			String containerType = ReadID();
 			// Files with any other header produce no fields at all.
-			if (str != "CAT " || str2 != "REX2") {
+			if (containerId != "CAT " || containerType != "REX2") {
 				return;
 			}
 				

@@ -28,22 +28,22 @@ namespace Utils
 				foreach(string unfiltered_l in all)
 				{
 					string l = unfiltered_l;
-					int kk = unfiltered_l.IndexOf("//");
-					if(kk != -1)
+					int markerIndex = unfiltered_l.IndexOf("//");
+					if(markerIndex != -1)
 					{
-						l = unfiltered_l.Substring(0, kk);
+						l = unfiltered_l.Substring(0, markerIndex);
 					}
-					kk = unfiltered_l.IndexOf("/*");
-					if(kk != -1)
+					markerIndex = unfiltered_l.IndexOf("/*");
+					if(markerIndex != -1)
 					{
-						l = unfiltered_l.Substring(0, kk);
+						l = unfiltered_l.Substring(0, markerIndex);
 						nolinecomment.Add(l);
 						bComment = true;
 					}
-					kk = unfiltered_l.IndexOf("*/");
-					if(kk != -1)
+					markerIndex = unfiltered_l.IndexOf("*/");
+					if(markerIndex != -1)
 					{
-						l = unfiltered_l.Substring(kk+2);
+						l = unfiltered_l.Substring(markerIndex+2);
 						bComment = false;
 					}
 					if(!bComment && l.Length >0)

@@ -11,7 +11,7 @@ namespace UniversalPatchFinder.Audio
         /// Only the low byte of each of the first four characters is written, so the name must be a
         /// four-character ASCII tag.
         /// </summary>
-        private void WriteChunk(BinaryWriter bw, String name)
+        private void WriteID(BinaryWriter bw, String name)
         {
             bw.Write((Byte)name[0]);
             bw.Write((Byte)name[1]);
@@ -37,10 +37,10 @@ namespace UniversalPatchFinder.Audio
 
             wav = new BinaryWriter(new FileStream(filename, FileMode.Create));
 
-            WriteChunk(wav, "RIFF"); // "RIFF"
+            WriteID(wav, "RIFF"); // "RIFF"
             wav.Write(ChunkSize); //when finalized, filesize - 8		
-            WriteChunk(wav, "WAVE");// "WAVE"
-            WriteChunk(wav, "fmt "); //"fmt "
+            WriteID(wav, "WAVE");// "WAVE"
+            WriteID(wav, "fmt "); //"fmt "
             wav.Write(16); //length of fmt header = 16		
             wav.Write((short)1); //linear PCM
             wav.Write((short)nChannels); //number of channels (1=mono,2=stereo)
@@ -49,7 +49,7 @@ namespace UniversalPatchFinder.Audio
             wav.Write((short)BlockAlign); //mono = 2, stereo = 4 = ((BitsPerSample/8)*Channels);
             wav.Write((short)BitsPerSample); //BITS per sample e.g. CD=16
 
-            WriteChunk(wav, "data"); // "data"
+            WriteID(wav, "data"); // "data"
             wav.Write(DataSize); //size of raw audio data
 
             return true;

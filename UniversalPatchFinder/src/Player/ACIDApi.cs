@@ -25,7 +25,7 @@ namespace UniversalPatchFinder.Player
         /// </summary>
         public void GenerateGeistSlices()
         {
-            List<GeistSlice> g = new List<GeistSlice>();
+            List<GeistSlice> geistSlices = new List<GeistSlice>();
             GeistSlice previous = null;
 
             foreach(ACIDSlice slice in slices)
@@ -51,13 +51,13 @@ namespace UniversalPatchFinder.Player
                 }
                 previous = gs;
 
-                g.Add(gs);
+                geistSlices.Add(gs);
             }
             if (previous != null)
                 previous.SampleEnd = (int)duration_in_samples;
 
             GeistApi geistApi = new GeistApi();
-            geistApi.ExportGeistSlices(filename, tempo, number_of_bars, g);
+            geistApi.ExportGeistSlices(filename, tempo, number_of_bars, geistSlices);
             
         }
 

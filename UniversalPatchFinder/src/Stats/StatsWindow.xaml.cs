@@ -57,17 +57,17 @@ namespace UniversalPatchFinder.Stats {
 		/// bring up wait window and run task
 		/// </summary>
 		public void CollectStatistics() {
-			this.ww = new WaitWindow();
+			this.waitWindow = new WaitWindow();
 
-			Thread thrd = new Thread(new ThreadStart(this.CollectStatisticsThreadLoop));
-			thrd.Start();
+			Thread thread = new Thread(new ThreadStart(this.CollectStatisticsThreadLoop));
+			thread.Start();
 
 			// Blocks here until the worker closes the wait window; the worker may already be
-			// running, so ww must be assigned before the thread starts.
-			this.ww.ShowDialog();
+			// running, so waitWindow must be assigned before the thread starts.
+			this.waitWindow.ShowDialog();
 		}
 
-		private WaitWindow ww;
+		private WaitWindow waitWindow;
 		public delegate void StatisticsCollected();
 
 		/// <summary>
@@ -77,7 +77,7 @@ namespace UniversalPatchFinder.Stats {
 			DateTime start = DateTime.Now;
 			try {
 				string total;
-				StatsWindowModel.Instance.Statistics = LibrariesDb.Instance.CollectStatistics(this.ww, StatsWindowModel.Instance.Libraries, out total);
+				StatsWindowModel.Instance.Statistics = LibrariesDb.Instance.CollectStatistics(this.waitWindow, StatsWindowModel.Instance.Libraries, out total);
 				StatsWindowModel.Instance.Total = total;
 
 				// compute number of files analyzed
@@ -100,7 +100,7 @@ namespace UniversalPatchFinder.Stats {
 				}
 				// Reached even when counting fails, so the wait dialog is always released and
 				// CollectStatistics returns.
-				this.ww.ThreadSafeClose();
+				this.waitWindow.ThreadSafeClose();
 				// Runs on the UI thread, since ShowDialog must be called from the thread that owns
 				// this window; Invoke blocks this worker until the dialog closes.
 				Dispatcher.Invoke(new StatisticsCollected(this.StatsWindow_OnStatisticsCollected));
