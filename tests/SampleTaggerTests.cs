@@ -62,10 +62,10 @@ namespace Tests
 
             AssertTags(Scan(path), "NB_CHANNELS=2", "SAMPLERATE=22050.5", "BITDEPTH=24", "VENDOR=ACME", "TEMPO=120", "BARS=2", "TIME_SIGNATURE=4/4",
                 "instrument=Drums", "instrumentCategory=Kit", "style=Rock", "substyle=Indie", "descriptors=Punchy", "descriptors=Dry", "genre=rock", "genre=pop");
-            // A basc chunk whose beat count is zero still gives the tempo, and no bars.
-            List<string> noBeats = Scan(Write("nobeats.aif", Form(Comm(2, 88202, 24), Chunk("basc", true, Concat(Be(1, 8, (short)0, (short)0, (short)0, (short)4, (short)0))))));
-            AssertTags(noBeats, "TEMPO=120", "TIME_SIGNATURE=0/4");
-            Assert.DoesNotContain(noBeats, tag => tag.StartsWith("BARS"));
+            // A basc chunk whose time signature numerator is zero still gives the tempo, and no bars.
+            List<string> noNumerator = Scan(Write("nonumerator.aif", Form(Comm(2, 88202, 24), Chunk("basc", true, Concat(Be(1, 8, (short)0, (short)0, (short)0, (short)4, (short)0))))));
+            AssertTags(noNumerator, "TEMPO=120", "TIME_SIGNATURE=0/4");
+            Assert.DoesNotContain(noNumerator, tag => tag.StartsWith("BARS"));
         }
 
         [Fact]
