@@ -80,9 +80,8 @@ namespace SampleTagger
 					info = wav.Parse(ctx.Fullpath);
 				}
 			} else {
-				// The .rx2 test comes first because isAiffOrRecycleFile would also accept names
-				// containing ".rx2"-like fragments only via ".rex"; order decides which reader
-				// wins.
+				// The .rx2 test comes first; for a name that more than one test accepts, such as
+				// "loop.rex.rx2", order decides which reader wins.
 				if (REXReader.isRex2File(ctx.Fullpath) && rex != null) {
 					info = rex.Parse(ctx.Fullpath);
 				} else if (AIFFReader.isAiffOrRecycleFile(ctx.Fullpath)) {
